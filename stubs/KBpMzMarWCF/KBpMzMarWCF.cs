@@ -92,7 +92,7 @@ namespace KBpMzMarBD.Stubs
             object Resultado;
             lock (g_paquetes) { g_paquetes.TryGetValue(ProviderName, out Resultado); }
             RecsOut = Resultado == null ? 0 : 1;
-            OwnerData = CommandText + "|" + string.Join("|", Params);
+            OwnerData = Texto(CommandText) + "|" + string.Join("|", Params);
             return Resultado;
         }
 
