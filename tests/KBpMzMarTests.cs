@@ -57,6 +57,12 @@ namespace KBpMzMarBD.Tests
             g_host = KBpMzMarBD.Stubs.KBpMzMarWCF.Abrir(g_valueA);
         }
 
+        private object Escribir(string ProviderName, byte[] Delta, out int g_errores)
+        {
+            object g_OwnerData = "";
+            return g_midas.AS_ApplyUpdates(ProviderName, Delta, 0, out g_errores, ref g_OwnerData);
+        }
+
         private object Leer(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
         {
             int g_recs;
@@ -86,13 +92,13 @@ namespace KBpMzMarBD.Tests
         public void AS_GetRecordsDevuelveElPaqueteYNormalizaParams()
         {
             Ingresar();
-            object g_OwnerData = "";
             int g_errores;
             // Larger than the 16 KB array that the default reader quotas allow.
             byte[] g_paquete = new byte[20000];
             g_paquete[19999] = 9;
-            g_midas.AS_ApplyUpdates("Lectura", g_paquete, 0, out g_errores, ref g_OwnerData);
+            Escribir("Lectura", g_paquete, out g_errores);
             object g_params = 5;
+            object g_OwnerData = "";
             Assert.Equal(g_paquete, Leer("Lectura", null, ref g_params, ref g_OwnerData));
             Assert.Equal("|5", g_OwnerData);
             Assert.Equal("", g_params);
@@ -105,9 +111,8 @@ namespace KBpMzMarBD.Tests
         public void AS_ApplyUpdatesDevuelveDBNull()
         {
             Ingresar();
-            object g_OwnerData = "";
             int g_errores;
-            Assert.Equal(DBNull.Value, g_midas.AS_ApplyUpdates("Escritura", new byte[] { 7 }, 0, out g_errores, ref g_OwnerData));
+            Assert.Equal(DBNull.Value, Escribir("Escritura", new byte[] { 7 }, out g_errores));
             Assert.Equal(0, g_errores);
         }
 
@@ -115,11 +120,10 @@ namespace KBpMzMarBD.Tests
         public void LlamadasDeProveedor()
         {
             Ingresar();
-            object g_OwnerData = "";
             int g_errores;
-            g_midas.AS_ApplyUpdates("Proveedor", new byte[] { 1 }, 0, out g_errores, ref g_OwnerData);
+            Escribir("Proveedor", new byte[] { 1 }, out g_errores);
             Assert.Contains("Proveedor", ((string)g_midas.AS_GetProviderNames()).Split('|'));
-            g_OwnerData = "datos";
+            object g_OwnerData = "datos";
             Assert.Equal("Proveedor|datos", g_midas.AS_GetParams("Proveedor", ref g_OwnerData));
             Assert.Equal("", g_midas.AS_DataRequest("Proveedor", DBNull.Value));
             Assert.Equal("a|b", g_midas.AS_DataRequest("Proveedor", new object[] { "a", "b" }));
