@@ -45,13 +45,13 @@ namespace KBpMzMarBD
 
         /// <summary>
         /// Rebuilds the channel from the stored values, then logs in again with the stored payload.
-        /// A login result of 1 is raised as a COMException carrying the server's error text.
+        /// A login result of 1 is raised as a COMException carrying its error text.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // ProgramLogin returns 0 on a communication or timeout failure, so a failed reconnect
-            // does not throw here. The retried call that follows then fails by itself.
+            // ProgramLogin returns 1 on a communication or timeout failure too, so a failed
+            // reconnect throws here with the exception's text.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -59,21 +59,26 @@ namespace KBpMzMarBD
         }
 
         /// <summary>
-        /// Calling this again replaces the channel without closing the previous one.
+        /// Calling this again aborts the previous channel, which is often faulted, before replacing
+        /// it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new KactusDiscovery.ServiceWrapper<KBpMzMarBD.ServiceReference.IKBpMzMarWCF>(valueA, valueB).Channel;
         }
 
         #region Midas
 
         /// <summary>
-        /// If the call fails with a communication error or a timeout, it reconnects and tries
-        /// exactly once more. An exception from that second attempt is not wrapped and reaches COM
-        /// as it is.
+        /// If the call fails with a communication error, it reconnects and tries exactly once more.
+        /// An exception from that second attempt is not wrapped and reaches COM as it is. A timeout
+        /// is not retried, because the server may already have applied the changes.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -97,11 +102,9 @@ namespace KBpMzMarBD
                 Resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (Resultado == null) { return System.DBNull.Value; } else { return Resultado; }
             }
-            catch (TimeoutException )
+            catch (TimeoutException Ex)
             {
-                InicializaServer();
-                Resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (Resultado == null) { return System.DBNull.Value; } else { return Resultado; }
+                throw new System.Runtime.InteropServices.COMException(Ex.GetType().FullName + Message);
             }
             catch (Exception Ex)
             {
@@ -317,8 +320,8 @@ namespace KBpMzMarBD
         #region Generales
         /// <summary>
         /// Stores the raw input before casting, so InicializaServer can replay it later. A
-        /// communication error or timeout returns 0 with the exception text in p_txtError instead
-        /// of throwing, so callers must check p_txtError as well as the result.
+        /// communication error or timeout returns 1 with the exception text in p_txtError instead
+        /// of throwing.
         /// </summary>
         public int ProgramLogin(object p_data_in, out Object p_data_out, out string p_txtError)
         {
@@ -342,13 +345,13 @@ namespace KBpMzMarBD
             {
                 p_data_out = 0;
                 p_txtError = Ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException Ex)
             {
                 p_data_out = 0;
                 p_txtError = Ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception Ex)
             {
@@ -479,16 +482,15 @@ namespace KBpMzMarBD
         }
 
             /// <summary>
-            /// Retries once after a communication error or timeout, recasting pDataIN each time. As
-            /// in the Midas methods, an exception from the retry is not wrapped.
+            /// Retries once after a communication error, recasting pDataIN. As in the Midas methods,
+            /// an exception from the retry is not wrapped. A timeout is not retried, because the
+            /// server may already have run the statement.
             /// </summary>
             public int EjecutarSQL(System.Object pDataIN, out System.Object pDataOUT,out string pStError)
         {
             object[] g_data;
 
             object[] g_data2;
-
-            object[] g_data4;
 
             try
             {
@@ -511,14 +513,9 @@ namespace KBpMzMarBD
                 pDataOUT = g_data_out1;
                 return p2;
             }
-            catch (TimeoutException )
+            catch (TimeoutException Ex)
             {
-                InicializaServer();
-                g_data4 = (object[])pDataIN;
-                object[] g_data_out2;
-                int p3 = com.EjecutarSQL(g_data4, out g_data_out2, out pStError);
-                pDataOUT = g_data_out2;
-                return p3;
+                throw new System.Runtime.InteropServices.COMException(Ex.GetType().FullName + "  " + Message);
             }
             catch (Exception Ex)
             {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using Xunit;
@@ -57,6 +58,39 @@ namespace KBpMzMarBD.Tests
             g_host = KBpMzMarBD.Stubs.KBpMzMarWCF.Abrir(g_valueA);
         }
 
+        /// <summary>
+        /// Holds back each line that the stand-in prints, so the server answers after the client
+        /// has stopped waiting, and only then applies the call.
+        /// </summary>
+        private class Lenta : StringWriter
+        {
+            public override void WriteLine(string value)
+            {
+                System.Threading.Thread.Sleep(1500);
+                base.WriteLine(value);
+            }
+        }
+
+        /// <summary>
+        /// The call's reply comes after the channel's 1-second timeout: the client must be told to
+        /// sign in again, not send the call a second time.
+        /// </summary>
+        private void RespuestaTardia(Action llamada)
+        {
+            ((IContextChannel)typeof(KBpMzMar).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g_com)).OperationTimeout = TimeSpan.FromSeconds(1);
+            TextWriter g_consola = Console.Out;
+            Console.SetOut(new Lenta());
+            try
+            {
+                COMException Ex = Assert.Throws<COMException>(llamada);
+                Assert.Contains(Inactividad, Ex.Message);
+            }
+            finally
+            {
+                Console.SetOut(g_consola);
+            }
+        }
+
         private object Escribir(string ProviderName, byte[] Delta, out int g_errores)
         {
             object g_OwnerData = "";
@@ -84,7 +118,7 @@ namespace KBpMzMarBD.Tests
             Assert.Equal(0, Ingresar("clave", out g_Txterror));
             Assert.Equal("", g_Txterror);
             Reiniciar();
-            Assert.Equal(0, Ingresar("clave", out g_Txterror));
+            Assert.Equal(1, Ingresar("clave", out g_Txterror));
             Assert.NotEqual("", g_Txterror);
         }
 
@@ -114,6 +148,7 @@ namespace KBpMzMarBD.Tests
             int g_errores;
             Assert.Equal(DBNull.Value, Escribir("Escritura", new byte[] { 7 }, out g_errores));
             Assert.Equal(0, g_errores);
+            RespuestaTardia(() => Escribir("Escritura", new byte[] { 8 }, out g_errores));
         }
 
         [Fact]
@@ -179,6 +214,7 @@ namespace KBpMzMarBD.Tests
             Assert.Equal(new object[] { "SELECT 1" }, g_data);
             Assert.Equal(1, g_com.EjecutarSQL(new object[] { "" }, out g_data, out g_error));
             Assert.Equal("EjecutarSQL sin sentencia", g_error);
+            RespuestaTardia(() => g_com.EjecutarSQL(new object[] { "UPDATE" }, out g_data, out g_error));
         }
 
         [Fact]
@@ -210,8 +246,9 @@ namespace KBpMzMarBD.Tests
             string g_Txterror;
             Ingresar("", out g_Txterror);
             Reiniciar();
-            object g_data;
-            COMException Ex = Assert.Throws<COMException>(() => g_com.EjecutarSQL(new object[] { "SELECT 1" }, out g_data, out g_Txterror));
+            object g_params = "";
+            object g_OwnerData = "";
+            COMException Ex = Assert.Throws<COMException>(() => Leer("Caida", "SELECT", ref g_params, ref g_OwnerData));
             Assert.Equal("Usuario o clave vacios", Ex.Message);
         }
 
