@@ -15,7 +15,7 @@ namespace KBpMzMarBD
         /// Must be called before any other member, because it creates the channel that every call
         /// uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
 
         int ProgramLogin(object p_data_in, out Object p_data_out, out string p_txtError);
 

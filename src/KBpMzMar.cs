@@ -32,8 +32,8 @@ namespace KBpMzMarBD
         /// The two values are kept from Set_Appserver so that a reconnect can build the same
         /// channel again.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_servicio;
 
         /// <summary>
         /// Text shown to the client when a timeout or communication failure is not retried. Its
@@ -49,7 +49,7 @@ namespace KBpMzMarBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             // ProgramLogin returns 1 on a communication or timeout failure too, so a failed
             // reconnect throws here with the exception's text.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -62,15 +62,15 @@ namespace KBpMzMarBD
         /// Calling this again aborts the previous channel, which is often faulted, before replacing
         /// it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_servicio = pStServicio;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new KactusDiscovery.ServiceWrapper<KBpMzMarBD.ServiceReference.IKBpMzMarWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<KBpMzMarBD.ServiceReference.IKBpMzMarWCF>(pStServidor, pStServicio).Channel;
         }
 
         #region Midas

@@ -16,7 +16,7 @@ namespace KBpMzMarBD.Tests
     public class KBpMzMarTests : IDisposable
     {
         private const string Inactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
-        private readonly string g_valueA;
+        private readonly string g_servidor;
         private ServiceHost g_host;
         private readonly KBpMzMar g_com = new KBpMzMar();
         private readonly Midas.IAppServer g_midas;
@@ -25,10 +25,10 @@ namespace KBpMzMarBD.Tests
         {
             TcpListener g_libre = new TcpListener(IPAddress.Loopback, 0);
             g_libre.Start();
-            g_valueA = "127.0.0.1:" + ((IPEndPoint)g_libre.LocalEndpoint).Port;
+            g_servidor = "127.0.0.1:" + ((IPEndPoint)g_libre.LocalEndpoint).Port;
             g_libre.Stop();
-            g_host = KBpMzMarBD.Stubs.KBpMzMarWCF.Abrir(g_valueA);
-            g_com.Set_Appserver(g_valueA, "KBpMzMarWCF");
+            g_host = KBpMzMarBD.Stubs.KBpMzMarWCF.Abrir(g_servidor);
+            g_com.Set_Appserver(g_servidor, "KBpMzMarWCF");
             g_midas = g_com;
         }
 
@@ -55,7 +55,7 @@ namespace KBpMzMarBD.Tests
         private void Reiniciar()
         {
             g_host.Abort();
-            g_host = KBpMzMarBD.Stubs.KBpMzMarWCF.Abrir(g_valueA);
+            g_host = KBpMzMarBD.Stubs.KBpMzMarWCF.Abrir(g_servidor);
         }
 
         /// <summary>

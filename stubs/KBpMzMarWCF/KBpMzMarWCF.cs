@@ -20,26 +20,26 @@ namespace KBpMzMarBD.Stubs
         private string g_empresa;
 
         /// <summary>
-        /// Opens the service at net.tcp://{valueA}/KBpMzMarWCF, valueA being host:port, with the
-        /// binding settings of KactusDiscovery.ServiceWrapper.
+        /// Opens the service at net.tcp://{pStServidor}/KBpMzMarWCF, pStServidor being host:port,
+        /// with the binding settings of KactusDiscovery.ServiceWrapper.
         /// </summary>
-        public static ServiceHost Abrir(string valueA)
+        public static ServiceHost Abrir(string pStServidor)
         {
             NetTcpBinding g_binding = new NetTcpBinding(SecurityMode.None);
             g_binding.MaxReceivedMessageSize = int.MaxValue;
             g_binding.MaxBufferSize = int.MaxValue;
             g_binding.ReaderQuotas = XmlDictionaryReaderQuotas.Max;
             ServiceHost g_host = new ServiceHost(typeof(KBpMzMarWCF));
-            g_host.AddServiceEndpoint(typeof(IKBpMzMarWCF), g_binding, "net.tcp://" + valueA + "/KBpMzMarWCF");
+            g_host.AddServiceEndpoint(typeof(IKBpMzMarWCF), g_binding, "net.tcp://" + pStServidor + "/KBpMzMarWCF");
             g_host.Open();
             return g_host;
         }
 
         public static void Main(string[] args)
         {
-            string g_valueA = args.Length > 0 ? args[0] : "127.0.0.1:8765";
-            Abrir(g_valueA);
-            Console.WriteLine("KBpMzMarWCF escucha en net.tcp://" + g_valueA + "/KBpMzMarWCF");
+            string g_servidor = args.Length > 0 ? args[0] : "127.0.0.1:8765";
+            Abrir(g_servidor);
+            Console.WriteLine("KBpMzMarWCF escucha en net.tcp://" + g_servidor + "/KBpMzMarWCF");
             System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
         }
 
