@@ -130,9 +130,7 @@ namespace KBpMzMarBD
             {
                 Params = "";
             }
-            // The DBNull test is redundant, because DBNull is never an object[]. Only the array
-            // check decides which branch runs.
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 g_params = (object[])Params;
             }
@@ -452,8 +450,7 @@ namespace KBpMzMarBD
             Object[] g_data;
             try {
                 g_data = (Object[])pDataIN;
-                int resultado = com.GenerarRMT(g_data);
-                return resultado;
+                return com.GenerarRMT(g_data);
             } catch (FaultException Ex) {
                 throw new System.Runtime.InteropServices.COMException(Ex.Message);
             } catch (CommunicationException Ex) {
@@ -490,15 +487,13 @@ namespace KBpMzMarBD
         {
             object[] g_data;
 
-            object[] g_data2;
-
             try
             {
                 g_data = (object[])pDataIN;
                 object[] g_data_out;
-                int p1 = com.EjecutarSQL(g_data , out g_data_out, out pStError);
+                int resultado = com.EjecutarSQL(g_data , out g_data_out, out pStError);
                 pDataOUT = g_data_out;
-                return p1;
+                return resultado;
             }
             catch (FaultException Ex)
             {
@@ -507,11 +502,11 @@ namespace KBpMzMarBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                g_data2 = (object[])pDataIN;
-                object[] g_data_out1;
-                int p2 = com.EjecutarSQL(g_data2, out g_data_out1, out pStError);
-                pDataOUT = g_data_out1;
-                return p2;
+                g_data = (object[])pDataIN;
+                object[] g_data_out;
+                int resultado = com.EjecutarSQL(g_data, out g_data_out, out pStError);
+                pDataOUT = g_data_out;
+                return resultado;
             }
             catch (TimeoutException Ex)
             {
